@@ -308,11 +308,11 @@ namespace ZaldaTix.RollyBalls {
                         sphere.ResetObj();
 
                         int index = 0;
-                        // The first startingBalls+1 balls use material 0. After that the material
+                        // The first startingBalls balls use material 0. After that the material
                         // changes every numBallsToIncrease balls and wraps around the material
-                        // list. For example, with 15 and 15, count 16..29 gives index 1 and count
-                        // 30 gives index 2.
-                        if(count > startingBalls) {
+                        // list. For example, with 15 and 15, counts 0..14 give index 0, 15..29
+                        // give index 1 and 30 and on give index 2.
+                        if(count >= startingBalls) {
                             index = 1 + (Mathf.FloorToInt((float)(count - startingBalls) / (float)numBallsToIncrease));
                             index %= ballMaterials.Count;
                         }

@@ -111,6 +111,14 @@ public class GameTests {
   }
 
   [Fact]
+  public void QuitEndsTheProgram() {
+    Load("Menu");
+    Assert.False(Engine.HasQuit);
+    Program.Run("quit");
+    Assert.True(Engine.HasQuit);
+  }
+
+  [Fact]
   public void QuitMidLevelResumesTheSameBallsAndScore() {
     Load("Main");
     Program.Run("out 3");
@@ -290,7 +298,7 @@ public class GameTests {
     Assert.DoesNotContain("Sound: plays", log.ToString());
     Load("Menu");
     Program.Run("settings");
-    Assert.False(Object.FindObjectsOfType<ToggleSlider>().Any(t => t.IsOn));
+    Assert.DoesNotContain(Object.FindObjectsOfType<ToggleSlider>(), t => t.IsOn);
     Program.Run("music");
     Assert.Contains("Sound: plays music", log.ToString());
   }

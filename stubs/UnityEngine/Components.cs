@@ -8,7 +8,7 @@ using UnityHost;
 namespace UnityEngine {
   public class Camera : Behaviour {
     // World units from the screen's centre to its top edge; the camera looks along +z.
-    public float orthographicSize = 5f;
+    private const float orthographicSize = 5f;
 
     public static Camera main {
       get { return FindObjectOfType<Camera>(); }
@@ -147,7 +147,7 @@ namespace UnityEngine {
     public AudioClip clip;
     public bool loop;
 
-    public bool isPlaying { get; private set; }
+    private bool isPlaying;
 
     public void Play() {
       isPlaying = true;

@@ -229,10 +229,12 @@ public class GameTests {
   [Fact]
   public void NextLevelStartsWithANewSkyboxAndAnAdOnTheWrap() {
     LoadMain(0, 0, 15, 14);
+    Mesh wallMesh = Maze(0).GetChild(0).GetComponent<MeshFilter>().mesh;
     Program.Run("out 1");
     Program.Run("next");
     Assert.Equal("关卡 2", Shown("LevelNumberText"));
     Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "level-container");
+    Assert.True(wallMesh == null);
     Assert.Contains("Skybox:", log.ToString().Split("level-complete")[1]);
     Assert.DoesNotContain("Ad:", log.ToString());
 

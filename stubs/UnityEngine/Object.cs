@@ -83,6 +83,8 @@ namespace UnityEngine {
       } else if (obj is Component c && obj != null) {
         c.gameObject.components.Remove(c);
         DestroyComponent(c);
+      } else if (obj != null) {
+        obj.destroyed = true;
       }
     }
 

@@ -115,6 +115,7 @@ namespace ZaldaTix.RollyBalls {
         private int activeLevelIndex;
         private LevelInfo activeLevel;
         private GameObject activeLevelContainer;
+        private List<Mesh> activeLevelMeshes = new List<Mesh>();
         private List<LevelObjects> activeLevelObjs;
         private int activeLevelObjIndex;
         private Vector3 activeLevelOffset;
@@ -457,13 +458,18 @@ namespace ZaldaTix.RollyBalls {
         //-----------------------------
         private void Clear() {
             // Drops the reference to the level, then returns pooled balls before the container
-            // they are parented to is destroyed.
+            // they are parented to is destroyed. The wall meshes made at runtime are not
+            // destroyed with their objects, so they are destroyed here.
             activeLevel = null;
             spherePool.ReturnAllObjectsToPool();
             activeSpheres.Clear();
 
             Destroy(activeLevelContainer);
             activeLevelContainer = null;
+            foreach(Mesh mesh in activeLevelMeshes) {
+                Destroy(mesh);
+            }
+            activeLevelMeshes.Clear();
             activeLevelObjs.Clear();
             activeLevelObjIndex = 0;
 
@@ -1001,6 +1007,7 @@ namespace ZaldaTix.RollyBalls {
             wallPieceObj.transform.SetParent(parentObj.transform, false);
 
             Mesh mesh = new Mesh();
+            activeLevelMeshes.Add(mesh);
 
             MeshFilter meshFilter = wallPieceObj.AddComponent<MeshFilter>();
             meshFilter.mesh = mesh;

@@ -337,16 +337,16 @@ namespace ZaldaTix.RollyBalls {
             ShowFloatingScoreIncText(sphere.transform.position);
 
             // Target height below the active object in world space, taken from the container's
-            // current y. Despite the name, it is used as the y component.
-            float endPosX = activeLevelContainer.transform.position.y - (activeLevelObjIndex + 1) * spaceBetweenLevelObjects;
+            // current y.
+            float endPosY = activeLevelContainer.transform.position.y - (activeLevelObjIndex + 1) * spaceBetweenLevelObjects;
 
             // Only the last ball out triggers NextLevelObject, and only once its fly-out animation
             // has finished.
             if(numBallsOut >= numBallsTotal) {
-                sphere.AnimateTo(new Vector3(0, endPosX, 0), NextLevelObject);
+                sphere.AnimateTo(new Vector3(0, endPosY, 0), NextLevelObject);
 
             } else {
-                sphere.AnimateTo(new Vector3(0, endPosX, 0), null);
+                sphere.AnimateTo(new Vector3(0, endPosY, 0), null);
 
             }
         }

@@ -285,30 +285,30 @@ namespace ZaldaTix.RollyBalls {
 
       // "removedVertSections" fills removedVerticalWalls and "removedHorSections" fills
       // removedHorizontalWalls.
-      string rawRemovedHorizontalWallData = json["removedVertSections"].Value;
-      string rawRemovedVerticalWallData = json["removedHorSections"].Value;
+      string rawRemovedVerticalWallData = json["removedVertSections"].Value;
+      string rawRemovedHorizontalWallData = json["removedHorSections"].Value;
 
       // Uses the same underscore-joined "row_col" pair format as circle data, with the same
       // pairing rules.
-      if (!string.IsNullOrEmpty(rawRemovedHorizontalWallData)) {
-        string[] horizontalWallData = json["removedVertSections"].Value.Split('_');
-
-        for (int i = 0; i < horizontalWallData.Length; i += 2) {
-          int horizontalWallRow = Convert.ToInt32(horizontalWallData[i + 0]);
-          int horizontalWallCol = Convert.ToInt32(horizontalWallData[i + 1]);
-
-          removedVerticalWalls[horizontalWallRow][horizontalWallCol] = true;
-        }
-      }
-
       if (!string.IsNullOrEmpty(rawRemovedVerticalWallData)) {
-        string[] verticalWallData = json["removedHorSections"].Value.Split('_');
+        string[] verticalWallData = json["removedVertSections"].Value.Split('_');
 
         for (int i = 0; i < verticalWallData.Length; i += 2) {
           int verticalWallRow = Convert.ToInt32(verticalWallData[i + 0]);
           int verticalWallCol = Convert.ToInt32(verticalWallData[i + 1]);
 
-          removedHorizontalWalls[verticalWallRow][verticalWallCol] = true;
+          removedVerticalWalls[verticalWallRow][verticalWallCol] = true;
+        }
+      }
+
+      if (!string.IsNullOrEmpty(rawRemovedHorizontalWallData)) {
+        string[] horizontalWallData = json["removedHorSections"].Value.Split('_');
+
+        for (int i = 0; i < horizontalWallData.Length; i += 2) {
+          int horizontalWallRow = Convert.ToInt32(horizontalWallData[i + 0]);
+          int horizontalWallCol = Convert.ToInt32(horizontalWallData[i + 1]);
+
+          removedHorizontalWalls[horizontalWallRow][horizontalWallCol] = true;
         }
       }
     }
@@ -348,10 +348,10 @@ namespace ZaldaTix.RollyBalls {
         string[] leftWallData = rawRemovedLeftWallData.Split('_');
 
         for (int i = 0; i < leftWallData.Length; i += 2) {
-          int horizontalWallRow = Convert.ToInt32(leftWallData[i + 0]);
-          int horizontalWallCol = Convert.ToInt32(leftWallData[i + 1]);
+          int leftWallRow = Convert.ToInt32(leftWallData[i + 0]);
+          int leftWallCol = Convert.ToInt32(leftWallData[i + 1]);
 
-          removedLeftWalls[horizontalWallRow][horizontalWallCol] = true;
+          removedLeftWalls[leftWallRow][leftWallCol] = true;
         }
       }
 
@@ -359,10 +359,10 @@ namespace ZaldaTix.RollyBalls {
         string[] rightWallData = rawRemovedRightWallData.Split('_');
 
         for (int i = 0; i < rightWallData.Length; i += 2) {
-          int horizontalWallRow = Convert.ToInt32(rightWallData[i + 0]);
-          int horizontalWallCol = Convert.ToInt32(rightWallData[i + 1]);
+          int rightWallRow = Convert.ToInt32(rightWallData[i + 0]);
+          int rightWallCol = Convert.ToInt32(rightWallData[i + 1]);
 
-          removedRightWalls[horizontalWallRow][horizontalWallCol] = true;
+          removedRightWalls[rightWallRow][rightWallCol] = true;
         }
       }
 
@@ -370,10 +370,10 @@ namespace ZaldaTix.RollyBalls {
         string[] bottomWallData = rawRemovedBottomWallData.Split('_');
 
         for (int i = 0; i < bottomWallData.Length; i += 2) {
-          int horizontalWallRow = Convert.ToInt32(bottomWallData[i + 0]);
-          int horizontalWallCol = Convert.ToInt32(bottomWallData[i + 1]);
+          int bottomWallRow = Convert.ToInt32(bottomWallData[i + 0]);
+          int bottomWallCol = Convert.ToInt32(bottomWallData[i + 1]);
 
-          removedBottomWalls[horizontalWallRow][horizontalWallCol] = true;
+          removedBottomWalls[bottomWallRow][bottomWallCol] = true;
         }
       }
     }

@@ -277,7 +277,7 @@ namespace ZaldaTix.RollyBalls {
 
             // Balls per layer, rounded up. For example, 15 balls in 2 layers gives 8 per layer and
             // order = ceil(sqrt(8)) = 3, so each layer is at most a 3x3 grid capped at 8 balls.
-            int totalNum = Mathf.CeilToInt((float)numBallsToSpawn / (float)length);
+            int totalNum = Mathf.CeilToInt((float)numBallsToSpawn / length);
             int order = Mathf.CeilToInt(Mathf.Sqrt(totalNum));
 
             int count = 0;
@@ -314,7 +314,7 @@ namespace ZaldaTix.RollyBalls {
                         // list. For example, with 15 and 15, counts 0..14 give index 0, 15..29
                         // give index 1 and 30 and on give index 2.
                         if(count >= startingBalls) {
-                            index = 1 + (Mathf.FloorToInt((float)(count - startingBalls) / (float)numBallsToIncrease));
+                            index = 1 + (Mathf.FloorToInt((float)(count - startingBalls) / numBallsToIncrease));
                             index %= ballMaterials.Count;
                         }
 
@@ -535,7 +535,7 @@ namespace ZaldaTix.RollyBalls {
         private void CreateLevelObjects(int activeObjectIndex) {
             activeLevelObjs = new List<LevelObjects>();
 
-            float aspect = (float)Screen.width / (float)Screen.height;
+            float aspect = (float)Screen.width / Screen.height;
             float referenceAspect = designAspectRatio.x / designAspectRatio.y;
             // Maze objects are scaled by how much wider the screen is than the design ratio. For
             // example, a 9:16 screen gives 1.0, and a 3:4 screen gives 0.75 / 0.5625 ≈ 1.33.
@@ -653,14 +653,14 @@ namespace ZaldaTix.RollyBalls {
             // Ring spacing: inner radius 1, outer 6 and 4 inner rings give d = 1, so rings sit at
             // radii 1 through 6. RemovedCircleWalls needs NumInnerRings + 2 entries and
             // RemovedStraightWalls needs NumInnerRings + 1.
-            float d = (circleLevelSize - circleInnerSize) / ((float)(levelData.NumInnerRings + 1));
+            float d = (circleLevelSize - circleInnerSize) / (levelData.NumInnerRings + 1);
 
             for(int i = 1; i <= levelData.NumInnerRings + 1; i++) {
-                float distance = circleInnerSize + (float)i * d;
+                float distance = circleInnerSize + i * d;
 
                 CreateCircleRing(levelData, levelObjects.mainLevelObject, levelData.RemovedCircleWalls[i], distance);
                 // Radial walls bridge from the previous ring to this one.
-                CreateCircleStraightWalls(levelData, levelObjects.mainLevelObject, levelData.RemovedStraightWalls[i - 1], distance, circleInnerSize + (float)(i - 1) * d);
+                CreateCircleStraightWalls(levelData, levelObjects.mainLevelObject, levelData.RemovedStraightWalls[i - 1], distance, circleInnerSize + (i - 1) * d);
             }
 
             outsideColliderSize = circleLevelSize + 1;
@@ -669,14 +669,14 @@ namespace ZaldaTix.RollyBalls {
         private void CreateCircleRing(LevelData levelData, GameObject parentObj, List<bool> removedSections, float distance) {
             // With zero straight walls this divides by zero and the loop below never runs, so no
             // ring is built.
-            float theta = 360f / (float)levelData.NumStraightWalls;
+            float theta = 360f / levelData.NumStraightWalls;
 
             for(int j = 0; j < levelData.NumStraightWalls; j++) {
                 if(removedSections[j]) {
                     continue;
                 }
 
-                float curTheta = (float)j * theta;
+                float curTheta = j * theta;
                 // Each section is drawn as circleSmoothness short straight boxes. A fractional
                 // smoothness adds one extra partial-step segment.
                 float smoothTheta = theta / circleSmoothness;
@@ -719,7 +719,7 @@ namespace ZaldaTix.RollyBalls {
                 return;
             }
 
-            float theta = 360.0f / (float)levelData.NumStraightWalls;
+            float theta = 360.0f / levelData.NumStraightWalls;
 
             for(float i = 0; i < levelData.NumStraightWalls; i++) {
                 if(removedWalls[(int)i]) {
